@@ -7,17 +7,17 @@ using System.Net;
 using System.Management;
 using System.IO;
 using System.Web.SessionState;
-using NReco.VideoConverter;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Net.Mail;
 using TencentCloud;
 using TencentCloud.Common;
 using TencentCloud.Common.Profile;
-using TencentCloud.Cls.V20201016.Models;
 using System.Drawing;
 using System.IO.Compression;
 
+namespace cysavex.Public
+{
 public partial class DataAccess
 {
     // 删除FTP图片
@@ -733,4 +733,5 @@ public partial class DataAccess
         }
         return parameters;
     }
+}
 }

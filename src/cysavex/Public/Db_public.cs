@@ -23,7 +23,6 @@ using Tencent;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
-using NReco.VideoConverter;
 
 
 
