@@ -151,7 +151,9 @@ namespace cysavex.Public
         /// </summary>
         private static string CombineUnderBase(string baseDir, string name)
         {
-            string basePath = Path.GetFullPath(baseDir);
+            // Combining with "." lets Mono (MONO_IOMAP=all) map the backslashes here as it does
+            // in fullPath below; on Windows the result is the same folder.
+            string basePath = Path.GetFullPath(Path.Combine(baseDir, "."));
             // The trailing separator keeps a sibling such as "bf_video2" from passing the prefix
             // test.
             if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
