@@ -25,7 +25,7 @@ public partial class DataAccess
     {
         try
         {
-            string strFtp = "ftp://203.0.113.10/jalvoro/pict/" + fileName;
+            string strFtp = (System.Configuration.ConfigurationManager.AppSettings["FtpRoot"] ?? "ftp://203.0.113.10/jalvoro/pict/") + fileName;
             FtpWebRequest req = (FtpWebRequest)WebRequest.Create(new Uri(strFtp));
             req.Credentials = new NetworkCredential("FTP_USER", "FTP_PASSWORD");
             // The control connection is closed after this single delete instead of being kept for
@@ -601,7 +601,7 @@ public partial class DataAccess
 
             FtpWebRequest reqFTP;
 
-            reqFTP = (FtpWebRequest)WebRequest.Create(new Uri("ftp://203.0.113.10/jalvoro/pict/" + fileName));
+            reqFTP = (FtpWebRequest)WebRequest.Create(new Uri((System.Configuration.ConfigurationManager.AppSettings["FtpRoot"] ?? "ftp://203.0.113.10/jalvoro/pict/") + fileName));
             reqFTP.Method = WebRequestMethods.Ftp.DownloadFile;
             // Binary mode transfers image bytes unchanged.
             reqFTP.UseBinary = true;
