@@ -27,7 +27,7 @@ public partial class DataAccess
         {
             string strFtp = (System.Configuration.ConfigurationManager.AppSettings["FtpRoot"] ?? "ftp://203.0.113.10/jalvoro/pict/") + fileName;
             FtpWebRequest req = (FtpWebRequest)WebRequest.Create(new Uri(strFtp));
-            req.Credentials = new NetworkCredential("FTP_USER", "FTP_PASSWORD");
+            req.Credentials = new NetworkCredential(System.Configuration.ConfigurationManager.AppSettings["FtpUser"], System.Configuration.ConfigurationManager.AppSettings["FtpPassword"]);
             // The control connection is closed after this single delete instead of being kept for
             // reuse.
             req.KeepAlive = false;
@@ -374,6 +374,7 @@ public partial class DataAccess
 
                 // 出货日期
                 string chrq = GET_MIN("out_date", "outh", "comm=@comm and od_no=@od_no and bz1='销售出库'", MySqlParams(keys));
+                string chrq2 = chrq;
                 if (chrq != "")
                 {
                     chrq = Convert.ToDateTime(chrq).ToString("MM-dd");
@@ -395,13 +396,13 @@ public partial class DataAccess
                 string sbrq = GET_MIN("od_date", "porder", "comm=@comm and od_no2=@od_no", MySqlParams(keys));
                 if (sbrq != "")
                 {
-                    cgys = Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).Hours.ToString() + "时";
+                    cgys = ((int)Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).TotalHours).ToString() + "时";
                 }
 
                 string scx = GET_MIN("sc_date", "scpc", "comm=@comm and od_no=@od_no and scx is not null", MySqlParams(keys));
                 if (scx != "")
                 {
-                    scx = Convert.ToDateTime(scx).ToString("yy-MM-dd HH:d");
+                    scx = Convert.ToDateTime(scx).ToString("yy-MM-dd HH:mm");
                 }
 
                 strSql = "select scjl.comm, scjl.od_no,Sum(if(gxmc= '包装质检',sl,0)) AS zj_sl,Sum(if(gxmc= '包装',sl,0)) AS bz_sl,Sum(if(gxmc= '总查',sl,0)) AS zc_sl,Sum(if(gxmc= '尾查',sl,0)) AS wc_sl,Sum(if(gxmc= '大烫',sl,0)) AS dt_sl,Sum(if(gxmc= '剪线',sl,0)) AS jx_sl,Sum(if(gxsm= '下发成品',sl,0)) AS cfwg_sl FROM scjl where comm=@comm and od_no=@od_no and (gxmc= '包装质检' or gxmc= '包装' or gxmc= '总查' or gxmc= '尾查' or gxmc= '大烫' or gxmc= '剪线' or gxsm= '下发成品')";
@@ -437,7 +438,7 @@ public partial class DataAccess
                 string sfcq = "";
                 if (chrq != "")
                 {
-                    if (Convert.ToDateTime(dt.Rows[0]["jh_date"]) > Convert.ToDateTime(chrq))
+                    if (Convert.ToDateTime(dt.Rows[0]["jh_date"]) < Convert.ToDateTime(chrq2))
                     {
                         sfcq = "Y";
                     }
@@ -511,13 +512,13 @@ public partial class DataAccess
 
                 if (sbrq != "")
                 {
-                    cgys2 = Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).Hours.ToString() + "时";
+                    cgys2 = ((int)Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).TotalHours).ToString() + "时";
                 }
 
                 string scx = GET_MIN2("sc_date", "scpc", "comm=@comm and od_no=@od_no and scx is not null", SqlParams(keys));
                 if (scx != "")
                 {
-                    scx = Convert.ToDateTime(scx).ToString("yy-MM-dd HH:d");
+                    scx = Convert.ToDateTime(scx).ToString("yy-MM-dd HH:mm");
                 }
 
                 //完工数量
@@ -542,6 +543,7 @@ public partial class DataAccess
                 // anything has shipped, the shipped total replaces that deduction. The result is
                 // clamped at 0. Example: sc 100 and finished 80 give ych 20; if 30 have shipped,
                 // 20 - 30 = -10, which is stored as 0.
+                sybz_qty = sybz_qty == "" ? "0" : sybz_qty;
                 double sy_qty = ych_qty - Convert.ToDouble(sybz_qty);
                 if (all_qty != 0)
                 { sy_qty = ych_qty - all_qty;}
@@ -592,12 +594,14 @@ public partial class DataAccess
     public void FTP_Download(string filePath, string fileName)
     {
         //FTP 图片下载
+        FileStream outputStream = null;
+        FtpWebResponse response = null;
         try
         {
 
             // The local file is created, and any existing one truncated, before the FTP request is
             // made. A failed request therefore leaves an empty file in place.
-            FileStream outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
+            outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
 
             FtpWebRequest reqFTP;
 
@@ -605,9 +609,9 @@ public partial class DataAccess
             reqFTP.Method = WebRequestMethods.Ftp.DownloadFile;
             // Binary mode transfers image bytes unchanged.
             reqFTP.UseBinary = true;
-            reqFTP.Credentials = new NetworkCredential("FTP_USER", "FTP_PASSWORD");
+            reqFTP.Credentials = new NetworkCredential(System.Configuration.ConfigurationManager.AppSettings["FtpUser"], System.Configuration.ConfigurationManager.AppSettings["FtpPassword"]);
 
-            FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
+            response = (FtpWebResponse)reqFTP.GetResponse();
 
             Stream ftpStream = response.GetResponseStream();
 
@@ -645,6 +649,11 @@ public partial class DataAccess
         {
             throw;
         }
+        finally
+        {
+            if (outputStream != null) { outputStream.Close(); }
+            if (response != null) { response.Close(); }
+        }
     }
     //上传二进制图片
     public string UploadBase64Img(string image,string new_file) //将Base64码上传到系统指定路径
@@ -656,13 +665,15 @@ public partial class DataAccess
     // FromBase64String throw.
     textBase64 = textBase64.Replace("data:image/jpeg;base64,","");
     byte[] arr2 = Convert.FromBase64String(textBase64);
-    MemoryStream ms1 = new MemoryStream(arr2);  //在内存中创建一个流对象
+    using (MemoryStream ms1 = new MemoryStream(arr2))  //在内存中创建一个流对象
     // Loading through Image means bytes that are not a readable image throw here, before anything
     // is saved.
-    System.Drawing.Image img = System.Drawing.Image.FromStream(ms1);
+    using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms1))
+    {
     string file_path = new_file; //上传图片指定路径
     img.Save(new_file);
     return file_path;
+    }
     }            
     catch (Exception ex)
     {
@@ -679,7 +690,8 @@ public partial class DataAccess
             byte[] bytes = new byte[stream.Length];
             // This reads from the stream's current position and needs a stream that supports
             // Length and Seek. Rewinding afterwards lets the caller read the same stream again.
-            stream.Read(bytes, 0, bytes.Length);
+            int count = 0, n;
+            while (count < bytes.Length && (n = stream.Read(bytes, count, bytes.Length - count)) > 0) { count += n; }
 
             // 设置当前流的位置为流的开始
             stream.Seek(0, SeekOrigin.Begin);
@@ -687,11 +699,11 @@ public partial class DataAccess
             // 把 byte[] 写入文件
             fs = new FileStream(fileName, FileMode.Create);
             bw = new BinaryWriter(fs);
-            bw.Write(bytes);
+            bw.Write(bytes, 0, count);
         }
         catch (Exception)
         {
-            return;
+            throw;
         }
         finally
         {

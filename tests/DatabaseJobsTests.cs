@@ -120,7 +120,7 @@ public class DatabaseJobsTests
         Exec("insert into tmp_odml(comm,od_no,rksl,ycsl,ybsl) values (@comm,'OD1',130,7,8)");
         Exec("insert into outh(comm,od_no,sl,bz1,qr,asp_cancel,out_date) values (@comm,'OD1',45,'销售出库','Y','',@d),(@comm,'OD1',1000,'销售出库','Y','Y',@d)",
             "@d", DateTime.Today.AddDays(1));
-        Exec("insert into porder(comm,od_no2,sl,od_date) values (@comm,'OD1',-3,@d),(@comm,'OD1',50,@d)", "@d", DateTime.Today.AddDays(-11).AddHours(3));
+        Exec("insert into porder(comm,od_no2,sl,od_date) values (@comm,'OD1',-3,@d),(@comm,'OD1',50,@d)", "@d", DateTime.Today.AddDays(-13).AddHours(3));
         Exec("insert into ccrw_dy(comm,od_no,sl) values (@comm,'OD1',60)");
         Exec("insert into scpc(comm,od_no,sc_date,scx) values (@comm,'OD1',@d,'L1')", "@d", new DateTime(2026, 3, 9, 14, 5, 0));
         Exec("insert into scjl(comm,od_no,gxmc,gxsm,sl) values (@comm,'OD1','剪线','',50),(@comm,'OD1','大烫','',40),(@comm,'OD1','尾查','',30)," +
@@ -132,7 +132,7 @@ public class DatabaseJobsTests
         da.od_jd(comm, "OD1");
 
         DataRow r = Progress("OD1");
-        Assert.Equal(new object[] { "B", "75%", "50", "Y", "李四", "5时", DateTime.Today.AddDays(1).ToString("MM-dd"), "26-03-09 14:9", "T" },
+        Assert.Equal(new object[] { "B", "75%", "50", "N", "李四", "77时", DateTime.Today.AddDays(1).ToString("MM-dd"), "26-03-09 14:05", "T" },
             new[] { r["lx"], r["wgl"], r["shl"], r["sfcq"], r["ccz"], r["cgys"], r["chrq"], r["scx"], r["ja"] });
         Assert.Equal(new[] { 60, 120.46, 130, -3, -9.54, 45, 15, 7, 60, 8, 50, 40, 30, 20, 10, 5, 30, 3 },
             new[] { "od_qty", "db_qty", "sb_qty", "tb_qty", "qb_qty", "jh_qty", "qh_qty", "cb_qty", "sc_qty", "ss_qty",

@@ -55,6 +55,7 @@ public class FileJobsTests
 
         Assert.Equal(new byte[] { 1, 2, 3, 250 }, File.ReadAllBytes(file));
         Assert.Equal(0, stream.Position);
+        Assert.ThrowsAny<IOException>(() => da.StreamToFile(stream, Path.Combine(dir, "missing", "s.bin")));
     }
 
     [Fact]

@@ -55,7 +55,7 @@ public class NetworkJobsTests : IDisposable
     private static string PutOnFtp(string text)
     {
         string name = Guid.NewGuid().ToString("N") + ".jpg";
-        using (WebClient client = new WebClient { Credentials = new NetworkCredential("FTP_USER", "FTP_PASSWORD") })
+        using (WebClient client = new WebClient { Credentials = new NetworkCredential(ConfigurationManager.AppSettings["FtpUser"], ConfigurationManager.AppSettings["FtpPassword"]) })
         {
             client.UploadData(ConfigurationManager.AppSettings["FtpRoot"] + name, Encoding.UTF8.GetBytes(text));
         }

@@ -134,8 +134,9 @@ namespace cysavex.Public
             using (FileStream fs = File.Create(strfile, (int)stream.Length))
             {
                 byte[] bytes = new byte[stream.Length];
-                stream.Read(bytes, 0, bytes.Length);
-                fs.Write(bytes, 0, bytes.Length);
+                int count = 0, n;
+                while (count < bytes.Length && (n = stream.Read(bytes, count, bytes.Length - count)) > 0) { count += n; }
+                fs.Write(bytes, 0, count);
             }
 
             
