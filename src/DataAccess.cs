@@ -505,14 +505,14 @@ public partial class DataAccess
                 double sc_qty = GET_SUM2("sl", "ccrw_dy", "comm=@comm and od_no=@od_no", SqlParams(keys));        //生产数量
 
                 //可出日
-                string cgys = GET_BIG2("out_date", "outh", "comm=@comm and od_no=@od_no and type='面料' and bz1='生产领料' and qr='Y' and asp_cancel<>'Y'", SqlParams(keys));
+                string cb_sj = GET_BIG2("out_date", "outh", "comm=@comm and od_no=@od_no and type='面料' and bz1='生产领料' and qr='Y' and asp_cancel<>'Y'", SqlParams(keys));
 
-                string cgys2 = "";
+                string cgys = "";
                 string sbrq = GET_MIN2("od_date", "porder", "comm=@comm and od_no2=@od_no", SqlParams(keys));
 
                 if (sbrq != "")
                 {
-                    cgys2 = ((int)Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).TotalHours).ToString() + "时";
+                    cgys = ((int)Convert.ToDateTime(dt.Rows[0]["od_date"]).Subtract(Convert.ToDateTime(sbrq)).TotalHours).ToString() + "时";
                 }
 
                 string scx = GET_MIN2("sc_date", "scpc", "comm=@comm and od_no=@od_no and scx is not null", SqlParams(keys));
@@ -550,8 +550,6 @@ public partial class DataAccess
                 if (sy_qty < 0) {
                     sy_qty = 0;
                 }
-                    // Note the column mapping: cb_sj receives cgys (the latest production fabric
-                    // issue date), and the cgys column receives cgys2.
                     strSql = "update order_jd set"
                     +" od_date=@od_date,jh_date=@jh_date,lx=@lx," +
                     "  scx=@scx,  sc_qty=@sc_qty,cb_sj=@cb_sj," +
@@ -562,8 +560,8 @@ public partial class DataAccess
                     " where comm=@comm and od_no=@od_no";
                  ExeSql2(strSql, SqlParams(keys,
                      "@od_date", od_date, "@jh_date", jh_date, "@lx", lx,
-                     "@scx", scx, "@sc_qty", sc_qty.ToString(), "@cb_sj", cgys,
-                     "@cgys", cgys2, "@sbrq", sbrq, "@sh_qty", wgsl_qty.ToString(),
+                     "@scx", scx, "@sc_qty", sc_qty.ToString(), "@cb_sj", cb_sj,
+                     "@cgys", cgys, "@sbrq", sbrq, "@sh_qty", wgsl_qty.ToString(),
                      "@shl", shl, "@sh_sj", sh_sj, "@ch_sj", ch_sj,
                      "@ych_qty", ych_qty.ToString(), "@all_qty", all_qty.ToString(), "@sy_qty", sy_qty.ToString(),
                      "@asp_cancel", dt.Rows[0]["asp_cancel"].ToString(), "@ja", dt.Rows[0]["ja"].ToString()));
