@@ -106,7 +106,7 @@ public partial class DataAccess
         try
         {
             string strSql = "";
-            string strSql2 = "";
+            string kucun_comm = "";
             string qty1 = "0";
             string qty2 = "0";
 
@@ -152,16 +152,16 @@ public partial class DataAccess
             // 检查库存记录是否存在
             if (DB_TYPE == "MYSQL")
             {
-                strSql2 = GET_STR("comm", "kucun", strWhere, MySqlParams(keys));
+                kucun_comm = GET_STR("comm", "kucun", strWhere, MySqlParams(keys));
             }
             else
             {
-                strSql2 = GET_STR2("comm", "kucun", strWhere, SqlParams(keys));
+                kucun_comm = GET_STR2("comm", "kucun", strWhere, SqlParams(keys));
             }
             // 插入或更新库存记录
             object[] values;
             // An empty string from GET_STR is taken to mean no kucun row exists yet for this key.
-            if (strSql2 == "")
+            if (kucun_comm == "")
             {
                 strSql = "insert into kucun(comm, ckdm, wzdm, lot_no, color,siz,rkl,rkl2,bz, asp_user1, asp_time1) values (@comm,@ckdm,@wzdm,@lot_no,@color,@siz,@qty1,@qty2,@bz,'',@time)";
                 // Reading Rows[0] is safe because an aggregate query without GROUP BY returns
@@ -212,7 +212,7 @@ public partial class DataAccess
         try
         {
             string strSql = "";
-            string strSql2 = "";
+            string kucun_comm = "";
             string qty1 = "0";
             string qty2 = "0";
 
@@ -255,16 +255,16 @@ public partial class DataAccess
             // 检查库存记录是否存在
             if (DB_TYPE == "MYSQL")
             {
-                strSql2 = GET_STR("comm", "kucun", strWhere, MySqlParams(keys));
+                kucun_comm = GET_STR("comm", "kucun", strWhere, MySqlParams(keys));
             }
             else
             {
-                strSql2 = GET_STR2("comm", "kucun", strWhere, SqlParams(keys));
+                kucun_comm = GET_STR2("comm", "kucun", strWhere, SqlParams(keys));
             }
 
             // 插入或更新库存记录
             object[] values;
-            if (strSql2 == "")
+            if (kucun_comm == "")
             {
                 strSql = "insert into kucun(comm, ckdm, wzdm, lot_no, color,siz,ckl,ckl2, asp_user1, asp_time1) values (@comm,@ckdm,@wzdm,@lot_no,@color,@siz,@qty1,@qty2,'',@time)";
                 values = new object[] { "@qty1", qty1, "@qty2", qty2, "@time", DateTime.Now.ToString() };
