@@ -32,11 +32,10 @@ public partial class DataAccess
             // reuse.
             req.KeepAlive = false;
             req.Method = WebRequestMethods.Ftp.DeleteFile;
-            string result = string.Empty;
             FtpWebResponse response = (FtpWebResponse)req.GetResponse();
             Stream datastream = response.GetResponseStream();
             StreamReader sr = new StreamReader(datastream);
-            result = sr.ReadToEnd();
+            sr.ReadToEnd();
             sr.Close();
             datastream.Close();
             response.Close();
@@ -658,19 +657,17 @@ public partial class DataAccess
     {
     try
     {
-    string textBase64 = image;
     // Only the JPEG data-URL prefix is removed. Any other prefix stays in the text and makes
     // FromBase64String throw.
-    textBase64 = textBase64.Replace("data:image/jpeg;base64,","");
+    string textBase64 = image.Replace("data:image/jpeg;base64,","");
     byte[] arr2 = Convert.FromBase64String(textBase64);
     using (MemoryStream ms1 = new MemoryStream(arr2))  //在内存中创建一个流对象
     // Loading through Image means bytes that are not a readable image throw here, before anything
     // is saved.
     using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms1))
     {
-    string file_path = new_file; //上传图片指定路径
-    img.Save(new_file);
-    return file_path;
+    img.Save(new_file); //上传图片指定路径
+    return new_file;
     }
     }            
     catch (Exception ex)

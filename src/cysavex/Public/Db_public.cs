@@ -178,9 +178,8 @@ namespace cysavex.Public
             {
                 System.IO.FileInfo file = new System.IO.FileInfo(item);//取得文件信息
                 TimeSpan ts = dt - file.CreationTime;//实现了两个DateTime实例的减法运算（dt-创建日期）。
-                int i = ts.Days;
                 
-                if (i > saveDay)//
+                if (ts.Days > saveDay)//
                 {
                     System.IO.File.Delete(item);
                 }
@@ -347,20 +346,15 @@ namespace cysavex.Public
             if (is_post == true) //post在这里处理
             {
 
-                string sVerifyMsgSig = signature;
-                string sVerifyTimeStamp = timestamp;
-                string sVerifyNonce = nonce;
-
                 XmlDocument doc = new XmlDocument();
                 // Disables resolution of external entities while loading the posted XML.
                 doc.XmlResolver = null;
                 doc.LoadXml(sReqData);
-                XmlNode root = doc.FirstChild;
                 string sMsg = "";  // 解析之后的明文
                 int ret = 0;
                 // The message signature, not the plain signature, is checked here. On failure an
                 // empty string is returned.
-                ret = wxcpt.DecryptMsg(msgSignature, sVerifyTimeStamp, sVerifyNonce, sReqData, ref sMsg);
+                ret = wxcpt.DecryptMsg(msgSignature, timestamp, nonce, sReqData, ref sMsg);
                 if (ret != 0)
                 {
                     System.Console.WriteLine("ERR: Decrypt fail, ret: " + ret);
@@ -373,7 +367,7 @@ namespace cysavex.Public
                 string sRespData = "<xml><ToUserName><![CDATA[mycreate]]></ToUserName><FromUserName><![CDATA[wx582测试一下中文的情况，消息长度是按字节来算的396d3bd56c7]]></FromUserName><CreateTime>1348831860</CreateTime><MsgType><![CDATA[text]]></MsgType><Content><![CDATA[this is a test]]></Content><MsgId>1234567890123456</MsgId></xml>";
 
                 string sEncryptMsg = ""; //xml格式的密文
-                ret = wxcpt.EncryptMsg(sRespData, sVerifyTimeStamp, sVerifyNonce, ref sEncryptMsg);
+                ret = wxcpt.EncryptMsg(sRespData, timestamp, nonce, ref sEncryptMsg);
                 System.Console.WriteLine("sEncryptMsg");
                 System.Console.WriteLine(sEncryptMsg);
 
